@@ -118,7 +118,7 @@ namespace DaldeMex
         protected void SaveMovieToFile(string filePath)
         {
             string destPath = Server.MapPath("/Temp");
-            string destName = destPath + "\\" + Path.GetFileName(filePath);
+            string destName = Path.Combine(destPath, Path.GetFileName(filePath));
 
             //Check if file already exists
             if (System.IO.File.Exists(destName))

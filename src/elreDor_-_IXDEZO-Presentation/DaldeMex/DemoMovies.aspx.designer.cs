@@ -12,7 +12,7 @@ namespace DaldeMex
 
         protected global::System.Web.UI.WebControls.PlaceHolder PlaceHolderVideo;
 
-        protected global::System.Web.UI.HtmlControls.HtmlVideo VideoPlayer;
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl VideoPlayer;
 
         protected global::System.Web.UI.WebControls.Label LongDesc;
 

@@ -123,7 +123,7 @@ namespace DaldeMex
         protected void SaveMovieToFile(string filePath)
         {
             string tempPath = Server.MapPath("/Temp");
-            string outFilePath = tempPath + "\\" + Path.GetFileName(filePath);
+            string outFilePath = Path.Combine(tempPath, Path.GetFileName(filePath));
 
             if (File.Exists(outFilePath))
             {
