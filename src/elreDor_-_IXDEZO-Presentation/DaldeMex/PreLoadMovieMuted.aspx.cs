@@ -254,6 +254,7 @@ namespace DaldeMex
             {
                 string movieUrl = GetMovieFromDb(fileName);
                 theVideoPlayer.Attributes["src"] = movieUrl;
+                theVideoPlayer.DataBind();
                 thePlaceHolder.Visible = true;
             }
 
