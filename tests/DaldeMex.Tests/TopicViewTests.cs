@@ -35,6 +35,7 @@ namespace DaldeMex.Tests
         public void ThumbnailShowsTheImageOrPlaysTheMovieExtractedToTemp()
         {
             File.Delete(Path.Combine(Browser.AppPath, "Temp", "ToolOffset.mp4"));
+            File.Delete(Path.Combine(Browser.AppPath, "Temp", "Threading.mp4"));
             Browser browser = new Browser();
             string page = browser.Get("TopicView.aspx?ID=1");
             Assert.Contains("<img id=\"FormView1_ImageMain\" src=\"MultiMediaHandler.ashx?MediaFileName=Offset.jpg&amp;IsThumbnail=False\"", page);
@@ -52,6 +53,12 @@ namespace DaldeMex.Tests
             page = browser.Click(Next);
             Assert.Contains("<img id=\"FormView1_ImageMain\" src=\"MultiMediaHandler.ashx?MediaFileName=&amp;IsThumbnail=False\"", page);
             Assert.Equal(Browser.AppFile("Images/MissingFile.png"), browser.GetBytes("MultiMediaHandler.ashx?MediaFileName=&IsThumbnail=False"));
+
+            // A movie that the database does not hold leaves no empty file in Temp for later requests to serve.
+            browser.Get("TopicView.aspx?ID=8");
+            page = browser.Click("FormView1$ThumbNail");
+            Assert.Contains("<video id=\"FormView1_VideoPlayer\" controls=\"controls\" src=\"/Temp/Threading.mp4\">", page);
+            Assert.False(File.Exists(Path.Combine(Browser.AppPath, "Temp", "Threading.mp4")));
         }
     }
 }

@@ -135,6 +135,7 @@ namespace DaldeMex
             DBEngine engine = new DBEngine();
             string dbSource = Server.MapPath("/App_Data/IXDEZO_Content.accdb");
             Database ixdezoContent = engine.OpenDatabase(dbSource, false, false, "MS Access; PWD=<database-password>");
+            bool saved = false;
 
             try
             {
@@ -199,6 +200,7 @@ namespace DaldeMex
 
                 subRecordson.Close();
                 records.Close();
+                saved = (dataOffset == fileSize);
             }
             catch (Exception e)
             {
@@ -208,6 +210,12 @@ namespace DaldeMex
             {
                 ixdezoContent.Close();
                 movieOutputStream.Close();
+
+                // Nothing or only a part was copied: remove it, so that a later request copies it again
+                if (!saved)
+                {
+                    File.Delete(destName);
+                }
             }
         }
 

@@ -138,6 +138,7 @@ namespace DaldeMex
             string filePathDb = Server.MapPath("/App_Data/IXDEZO_Content.accdb");
 
             Microsoft.Office.Interop.Access.Dao.Database movieDb = dbEngine.OpenDatabase(filePathDb, false, false, "MS Access; PWD=YOUR_PASSWORD");
+            bool saved = false;
 
                 try
                 {
@@ -186,6 +187,7 @@ namespace DaldeMex
 
                     segRS.Close();
                     MediaRS.Close();
+                    saved = (index == FieldSize);
 
                 }
 
@@ -198,6 +200,10 @@ namespace DaldeMex
                 {
                     movieDb.Close();
                     fileStream.Close();
+
+                    // Nothing or only a part was copied: remove it, so that a later request copies it again
+                    if (!saved)
+                        File.Delete(outFilePath);
                 }
 
         }

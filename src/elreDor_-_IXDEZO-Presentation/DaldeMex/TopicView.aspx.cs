@@ -196,6 +196,7 @@ namespace DaldeMex
             string filePathDb = Server.MapPath("/App_Data/IXDEZO_Content.accdb");      
 
             Microsoft.Office.Interop.Access.Dao.Database movieDb = dbEngine.OpenDatabase(filePathDb, false, false, "MS Access; PWD=YOUR_PASSWORD");
+            bool saved = false;
 
            try
            { 
@@ -243,6 +244,7 @@ namespace DaldeMex
 
             segRS.Close();
             MediaRS.Close();
+            saved = (index == FieldSize);
 
            }
 
@@ -254,6 +256,10 @@ namespace DaldeMex
            finally
            {  movieDb.Close();
               fs.Close();
+
+              // Nothing or only a part was copied: remove it, so that a later request copies it again
+              if (!saved)
+                  File.Delete(outFilePath);
            }
 
         }

@@ -2,6 +2,7 @@
 -- The build makes IXDEZO_Content.accdb (a SQLite file) from this file with sqlite3, run in App_Data.
 -- MediaFileData is an attachment field (see stubs/): its files are the rows of Attachments with that
 -- AttachmentID, in stored order: the media file from Media/, then its thumbnail from Media/Thumbnails/.
+-- Threading.mp4 (topic 8) has no MediaFiles row: a step whose movie is not in the database.
 
 CREATE TABLE Topic (ID INTEGER PRIMARY KEY, MachineType TEXT, MajorGroup TEXT, GroupSeqNumber INTEGER, ContentFolder TEXT, Title TEXT);
 CREATE TABLE Steps (TopicID INTEGER, StepNumber INTEGER, Title TEXT, Bullets TEXT, MediaFileName TEXT);
@@ -34,7 +35,7 @@ INSERT INTO Steps VALUES
     (5, 1, 'Start the program', 'Load the program' || char(10) || 'Press START', 'Run.mp4'),
     (6, 1, 'The lathe panel', 'Two axes: X and Z' || char(10) || 'Soft keys change with the screen', 'Panel.png'),
     (7, 1, 'Set up the turning tool', 'Mount the tool' || char(10) || 'Set the tool offset' || char(10) || char(9) || 'X from the diameter' || char(10) || char(9) || 'Z from the face', 'Setup.mp4'),
-    (8, 1, 'Cut a thread', 'Enter the pitch' || char(10) || 'Run the cycle', NULL);
+    (8, 1, 'Cut a thread', 'Enter the pitch' || char(10) || 'Run the cycle', 'Threading.mp4');
 
 INSERT INTO KeyWords VALUES (1, 'Basics'), (2, 'Jog'), (3, 'DRO'), (4, 'Tools'), (5, 'Setup'), (6, 'Run');
 
