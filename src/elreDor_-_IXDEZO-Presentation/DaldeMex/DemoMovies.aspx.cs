@@ -144,7 +144,7 @@ namespace DaldeMex
                              " FROM MediaFiles" +
                              " WHERE MediaFileName = '" + filePath.Replace("'", "''") + "'";
 
-                // Open the onboard Access DatabaseB
+                // Open the onboard Access Database
                 Recordset records = ixdezoContent.OpenRecordset(SQL, RecordsetTypeEnum.dbOpenDynaset);
 
                 if (records.EOF == true)
@@ -154,10 +154,10 @@ namespace DaldeMex
                 }
 
                 // Movie file has been found, get the fields containing the Memo's
-                Recordset2 subRecordson = (Recordset2)records.Fields["MediaFileData"].Value;
+                Recordset2 subRecordset = (Recordset2)records.Fields["MediaFileData"].Value;
 
                 // Get the attachment data field
-                Field2 fieldD = (Field2)subRecordson.Fields["FileData"];
+                Field2 fileDataField = (Field2)subRecordset.Fields["FileData"];
 
                 ////
                 // Get the memo bytes and write them in chucks no larger than 4MB
@@ -167,7 +167,7 @@ namespace DaldeMex
                 // Data offset (skip 20 bytes of header data)
                 int dataOffset = 20;
                 byte[] bufferContent = new byte[blockSizeRead];
-                int fileSize = fieldD.FieldSize;
+                int fileSize = fileDataField.FieldSize;
 
                 if ((fileSize - dataOffset) < blockSizeRead)
                 {
@@ -179,7 +179,7 @@ namespace DaldeMex
                 {
                     if (dataOffset + blockSizeRead <= fileSize)
                     {
-                        bufferContent = fieldD.GetChunk(dataOffset, blockSizeRead);
+                        bufferContent = fileDataField.GetChunk(dataOffset, blockSizeRead);
                         dataOffset += blockSizeRead;
                         writer.Write(bufferContent, 0, blockSizeRead);
                     }
@@ -187,7 +187,7 @@ namespace DaldeMex
                     {
 
                         Int32 leftToRead = fileSize - dataOffset;
-                        bufferContent = fieldD.GetChunk(dataOffset, leftToRead);
+                        bufferContent = fileDataField.GetChunk(dataOffset, leftToRead);
                         dataOffset += leftToRead;
                         writer.Write(bufferContent, 0, leftToRead);
                     }
@@ -198,7 +198,7 @@ namespace DaldeMex
                     Console.WriteLine("Error reading Movie File");
                 }
 
-                subRecordson.Close();
+                subRecordset.Close();
                 records.Close();
                 saved = (dataOffset == fileSize);
             }

@@ -47,7 +47,7 @@ namespace DaldeMex
                              " FROM MediaFiles" +
                              " WHERE MediaFileName = '" + fileName.Replace("'", "''") + "'";
 
-                // Open the onboard Access DatabaseB
+                // Open the onboard Access Database
                 Recordset records = ixdezoContent.OpenRecordset(SQL, RecordsetTypeEnum.dbOpenDynaset);
 
                 if (records.EOF == true)
@@ -59,18 +59,18 @@ namespace DaldeMex
                 }
 
                 // We have a file, get the fields
-                Recordset2 subRecordson = (Recordset2)records.Fields["MediaFileData"].Value;
+                Recordset2 subRecordset = (Recordset2)records.Fields["MediaFileData"].Value;
 
 
-                subRecordson.MoveFirst();
+                subRecordset.MoveFirst();
 
                 if (IsThumbnail == true)
                 {
-                    subRecordson.MoveNext();
+                    subRecordset.MoveNext();
                 }
 
                 // Get the attachment data field
-                Field2 fieldD = (Field2)subRecordson.Fields["FileData"];
+                Field2 fileDataField = (Field2)subRecordset.Fields["FileData"];
 
                 ////
                 // Get the memo bytes and write them in chunks no larger than 32K
@@ -79,12 +79,12 @@ namespace DaldeMex
 
                 int dataOffset = 20; // Offset - memos are stored up to 20 bytes in the database
                 byte[] bufferContent = new byte[blockSizeRead];
-                long fileSize = fieldD.FieldSize;
+                long fileSize = fileDataField.FieldSize;
 
                 // Read in movie file in chunks
                 while (dataOffset < fileSize)
                 {
-                    bufferContent = fieldD.GetChunk(dataOffset, blockSizeRead);
+                    bufferContent = fileDataField.GetChunk(dataOffset, blockSizeRead);
                     dataOffset += blockSizeRead;
 
                     // Write the packets out
@@ -93,7 +93,7 @@ namespace DaldeMex
                 }
 
 
-                subRecordson.Close();
+                subRecordset.Close();
                 records.Close();
 
             }
