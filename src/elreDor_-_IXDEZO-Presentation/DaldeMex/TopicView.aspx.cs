@@ -37,7 +37,7 @@ namespace DaldeMex
         }
         protected string GenerateBulletList(Object data)
         {
-             string retVal = "<li>Test1</li> <li>Test2</li> <li>Test3</li>";
+             string retVal;
              int level = 0;
 
              string longDescription = (string)data;
@@ -275,30 +275,29 @@ namespace DaldeMex
             string highlightTextRight = "</span>";
             //default position is the first search word of sHighlightText in inputText
             int lastPos = inputText.Length;
-            int highlightTextLenght = -1;
+            int foundPosition = -1;
 
             while (true)
             {
-                highlightTextLenght = inputText.LastIndexOf(sHighlightText, lastPos, StringComparison.CurrentCultureIgnoreCase);
+                foundPosition = inputText.LastIndexOf(sHighlightText, lastPos, StringComparison.CurrentCultureIgnoreCase);
                 //no previous math was found
-                if (highlightTextLenght < 0)
+                if (foundPosition < 0)
                 {
                     break;
                 }
                 // firstPart is the original text up to the found text
-                string firstPart = inputText.Substring(0, highlightTextLenght);
+                string firstPart = inputText.Substring(0, foundPosition);
                 // put in the left highlight element
                 firstPart += highlightTextLeft;
                 // take out the found word and highlight it
-                firstPart += inputText.Substring(highlightTextLenght, sHighlightText.Length);
+                firstPart += inputText.Substring(foundPosition, sHighlightText.Length);
 
                 firstPart += highlightTextRight;
                 // add reminder
-                firstPart += inputText.Substring(highlightTextLenght + sHighlightText.Length);
+                firstPart += inputText.Substring(foundPosition + sHighlightText.Length);
                 inputText = firstPart;
-                lastPos = highlightTextLenght;
+                lastPos = foundPosition;
                 // start search again from last position backwards
-                bool found = true;
             }
             return inputText;
         }
