@@ -23,11 +23,6 @@ namespace DaldeMex
             string path = Server.MapPath("/Temp");
             DirectoryInfo di = new DirectoryInfo(path);
 
-            if (Request.QueryString.HasKeys())
-            {
-                string TestKey = Request.QueryString.Get(0);
-            }
-
             foreach (FileInfo file in di.GetFiles())
             {
                 if (!file.Name.EndsWith(".txt") && !IsAnMovieFile(file.Name))
@@ -266,7 +261,7 @@ namespace DaldeMex
         protected void ThumbNail_Click(object sender, ImageClickEventArgs e)
         {
             ImageButton thumbnailButton = (ImageButton)sender;
-            string ButtonContents = thumbnailButton.CommandArgument.ToString();
+            string ButtonContents = thumbnailButton.CommandArgument;
             string[] ButtonFields = ButtonContents.Split('&');
             string FileName = ButtonFields[0];
             string LongDescription = ButtonFields[1];

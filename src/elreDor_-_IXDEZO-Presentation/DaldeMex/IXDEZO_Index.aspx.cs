@@ -34,11 +34,6 @@ namespace DaldeMex
             string path = Server.MapPath("/Temp");
             DirectoryInfo di = new DirectoryInfo(path);
 
-            if (Request.QueryString.HasKeys())
-            {
-                string TestKey = Request.QueryString.Get(0);
-            }
-
             foreach (FileInfo file in di.GetFiles())
             {
                 if (!file.Name.EndsWith(".txt") && !IsAnMovieFile(file.Name))
@@ -140,7 +135,7 @@ namespace DaldeMex
             {
                 if (keywordValue != null)
                 {
-                    chklistKeywords.Items.Add("  " + keywordValue.ToString());
+                    chklistKeywords.Items.Add("  " + keywordValue);
                 }
             }
 
@@ -173,9 +168,7 @@ namespace DaldeMex
                 // Check the ones that are checked
                 foreach (string valueChecked in keywordsChecked)
                 {
-                    string keywordCheck = valueChecked.ToString();
-
-                    System.Web.UI.WebControls.ListItem item = chklistKeywords.Items.FindByText(keywordCheck);
+                    System.Web.UI.WebControls.ListItem item = chklistKeywords.Items.FindByText(valueChecked);
 
                     if (item != null)
                     {

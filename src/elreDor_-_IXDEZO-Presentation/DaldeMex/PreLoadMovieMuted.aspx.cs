@@ -3,7 +3,6 @@ using System.IO;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using System.Collections.Specialized;
 
 using System.Data;
 using System.Data.OleDb;
@@ -19,13 +18,6 @@ namespace DaldeMex
         protected void Page_Load(object sender, EventArgs e)
         {
             string tempPath = Server.MapPath("/Temp");
-
-            if (Request.QueryString.HasKeys())
-                    {            
-                        NameValueCollection items = Request.QueryString;
-                        string contentTypeString = items.Get(0);
-                    }
-            
 
             DirectoryInfo di = new DirectoryInfo(tempPath);
             foreach (FileInfo fi in di.GetFiles())
@@ -240,7 +232,7 @@ namespace DaldeMex
         // Play the movie thumbnail if ImageButton is clicked
         protected void ThumbNail_Click(object sender, ImageClickEventArgs e)
         {
-            string[] commandArgs = ((ImageButton)sender).CommandArgument.ToString().Split(new char[] { '&' });
+            string[] commandArgs = ((ImageButton)sender).CommandArgument.Split(new char[] { '&' });
 
             string theFile = commandArgs[0];
             string LongDescription = commandArgs[1];

@@ -128,7 +128,7 @@ namespace DaldeMex
 
         protected void ThumbNail_Click(object sender, ImageClickEventArgs e)
         {
-            string[] commandArgs = ((ImageButton)sender).CommandArgument.ToString().Split(new char[] { '&' });
+            string[] commandArgs = ((ImageButton)sender).CommandArgument.Split(new char[] { '&' });
 
             string theFile = commandArgs[0];
 
